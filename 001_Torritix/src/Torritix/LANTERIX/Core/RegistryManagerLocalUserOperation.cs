@@ -1,4 +1,3 @@
-using Torritix.LANTERIX.Logger.Exception;
 using Torritix.LANTERIX.Logger.Interface;
 using Torritix.LANTERIX.Logger.Helper;
 using Microsoft.Win32;

@@ -1,6 +1,5 @@
 using Torritix.LANTERIX.Core.BiosAttributes;
 using Torritix.LANTERIX.Core.Configuration;
-using Torritix.LANTERIX.Logger.Exception;
 using Torritix.LANTERIX.Logger.Interface;
 using Torritix.LANTERIX.Logger.Helper;
 using Microsoft.Win32;
@@ -115,7 +114,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                     // is missing.
                     RegistryManager.CreateRegistryKey(ApplicationData.RegistryKey);
                     // With String kind, the enum is stored as its name, "Enabled".
-                    RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, "PersistenceState", PersistenceState.Enabled, RegistryValueKind.String);
+                    RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, "PersistenceState", PersistenceState.Enabled.ToString(), RegistryValueKind.String);
                 }
                 else
                 {

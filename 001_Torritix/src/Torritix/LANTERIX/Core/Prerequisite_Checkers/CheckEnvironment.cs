@@ -1,4 +1,3 @@
-using Torritix.LANTERIX.Configuration.Helpers;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using Microsoft.Win32;

@@ -1,5 +1,4 @@
 using System;
-using Torritix.LANTERIX.Configuration.Helpers;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using Microsoft.Win32;

@@ -1,5 +1,4 @@
 using System;
-using Torritix.LANTERIX.Configuration.Helpers;
 using Torritix.LANTERIX.Core.Configuration;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
