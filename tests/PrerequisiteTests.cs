@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Torritix.LANTERIX.Tests
 {
-    [Collection(MachineState.Name)]
     public class PrerequisiteTests : IDisposable
     {
         public PrerequisiteTests()
@@ -138,12 +137,4 @@ namespace Torritix.LANTERIX.Tests
         }
     }
 
-    /// <summary>
-    /// Tests that share the registry, the WMI data or the downloads folder run one at a time.
-    /// </summary>
-    [CollectionDefinition(Name)]
-    public class MachineState
-    {
-        public const string Name = "Machine state";
-    }
 }

@@ -4,6 +4,10 @@ using System.Runtime.CompilerServices;
 using Torritix.LANTERIX.Core;
 using Torritix.LANTERIX.Core.Configuration;
 using Torritix.LANTERIX.Logger.Helper;
+using Xunit;
+
+// The tests share the machine registry, the WMI data, the downloads folder and the log file.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
 {
