@@ -4,6 +4,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Torritix.sln -nologo -v:q
 packages="${NUGET_PACKAGES:-$HOME/.nuget/packages}"
+# The stand-ins run as Windows tools would: expand.exe first on PATH.
+export PATH="$PWD/stubs:$PATH"
 cd tests/bin/Debug/net48
 status=0
 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll -noshadow -xml results.xml || status=$?

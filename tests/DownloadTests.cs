@@ -22,17 +22,17 @@ namespace Torritix.LANTERIX.Tests
         [Fact]
         public async Task RetryOperation_DownloadsAndHashChecks_ThenDeletesUnsignedFile()
         {
-            _server.Files["/subagent/SubAgent.msi"] = Encoding.ASCII.GetBytes("test");
+            _server.Files["/subagent/SubAgent.exe"] = Encoding.ASCII.GetBytes("test");
             var analytics = VerificationTests.Component(VerificationTests.TestHash);
             analytics.Inventoryinfo = new Inventoryinfo { MsiUpgradeCode = "{0889b815-e98f-43f6-afca-3e4abb07f58b}" };
             var other = VerificationTests.Component(VerificationTests.TestHash);
             other.Inventoryinfo = new Inventoryinfo { MsiUpgradeCode = "{2D024904-4DB8-4C02-AF37-7D7FE230E8C7}" };
-            string target = Path.Combine(TestEnvironment.NewFolder(), "Software", "SubAgent.msi");
+            string target = Path.Combine(TestEnvironment.NewFolder(), "Software", "SubAgent.exe");
 
             foreach (var component in new[] { analytics, other })
             {
                 Assert.False(await new DownloadRetryOperation().DownloadWithExponentialBackoffRetryAsync(
-                    _server.BaseAddress + "subagent/SubAgent.msi", target, CancellationToken.None, "Tests", component));
+                    _server.BaseAddress + "subagent/SubAgent.exe", target, CancellationToken.None, "Tests", component));
                 Assert.False(File.Exists(target));
             }
 
@@ -46,7 +46,7 @@ namespace Torritix.LANTERIX.Tests
             var watch = Stopwatch.StartNew();
 
             Assert.False(await new DownloadRetryOperation().DownloadWithExponentialBackoffRetryAsync(
-                _server.BaseAddress + "missing.msi", Path.Combine(TestEnvironment.NewFolder(), "missing.msi"),
+                _server.BaseAddress + "missing.exe", Path.Combine(TestEnvironment.NewFolder(), "missing.exe"),
                 new CancellationToken(true), "Tests", VerificationTests.Component(VerificationTests.TestHash)));
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
         }

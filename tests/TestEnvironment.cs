@@ -55,6 +55,41 @@ namespace Torritix.LANTERIX.Tests
         }
 
         /// <summary>
+        /// Sets a value under the application's DebugConfig key.
+        /// </summary>
+        internal static void SetDebugValue(string name, object value)
+        {
+            string key = ApplicationData.GetRegistryKey(ApplicationRegKey.DebugConfig);
+            RegistryManager.CreateRegistryKey(key);
+            RegistryManager.WriteValue(key, name, value);
+        }
+
+        /// <summary>
+        /// Removes the catalog files from the shared downloads folder and makes sure it exists.
+        /// </summary>
+        internal static void ClearDownloads()
+        {
+            string folder = ApplicationData.GetLocalPath(ApplicationFolder.Downloads);
+            Directory.CreateDirectory(folder);
+            File.Delete(Path.Combine(folder, "DCSD_Catalog.cab"));
+            File.Delete(Path.Combine(folder, "DCSD_Catalog.xml"));
+        }
+
+        /// <summary>
+        /// Packs the test catalog's XML into a cab with Debian's gcab.
+        /// </summary>
+        internal static void MakeCatalogCab(string cabPath)
+        {
+            string source = Path.Combine(NewFolder(), "DCSD_Catalog.xml");
+            File.Copy(DataPath("DCSD_Catalog.xml"), source);
+            using (var gcab = System.Diagnostics.Process.Start("gcab", $"-c -n \"{cabPath}\" \"{source}\""))
+            {
+                gcab.WaitForExit();
+                Xunit.Assert.Equal(0, gcab.ExitCode);
+            }
+        }
+
+        /// <summary>
         /// A fresh empty folder for one test.
         /// </summary>
         internal static string NewFolder()

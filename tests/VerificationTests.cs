@@ -14,7 +14,7 @@ namespace Torritix.LANTERIX.Tests
         {
             return new SoftwareComponent
             {
-                Path = "subagent/SubAgent.msi",
+                Path = "subagent/SubAgent.exe",
                 Size = size,
                 Cryptography = new Cryptography { Hash = new Hash { Algorithm = algorithm, Value = hash } },
             };
@@ -24,7 +24,7 @@ namespace Torritix.LANTERIX.Tests
 
         private static string WriteFile(string content = "test")
         {
-            string path = Path.Combine(TestEnvironment.NewFolder(), "SubAgent.msi");
+            string path = Path.Combine(TestEnvironment.NewFolder(), "SubAgent.exe");
             File.WriteAllText(path, content);
             return path;
         }
@@ -42,14 +42,14 @@ namespace Torritix.LANTERIX.Tests
         {
             var validator = new ValidateInstallerFile();
             string file = WriteFile();
-            string link = Path.Combine(TestEnvironment.NewFolder(), "link.msi");
+            string link = Path.Combine(TestEnvironment.NewFolder(), "link.exe");
             System.Diagnostics.Process.Start("ln", $"-s \"{file}\" \"{link}\"").WaitForExit();
             Assert.True(File.Exists(link));
 
             Assert.False(validator.IsDownloadSecure(Component("00"), file));
             Assert.False(validator.IsDownloadSecure(Component(TestHash, "CRC32"), file));
-            Assert.False(validator.IsDownloadSecure(Component(TestHash), "SubAgent.msi"));
-            Assert.False(validator.IsDownloadSecure(Component(TestHash), @"\\server\share\SubAgent.msi"));
+            Assert.False(validator.IsDownloadSecure(Component(TestHash), "SubAgent.exe"));
+            Assert.False(validator.IsDownloadSecure(Component(TestHash), @"\\server\share\SubAgent.exe"));
             Assert.False(validator.IsDownloadSecure(Component(TestHash), link));
             Assert.False(validator.IsDownloadSecure(null, file));
         }
