@@ -11,9 +11,12 @@ namespace Torritix.LANTERIX.Tests
         public void LogFactory_WritesDailyFileOfSubsystem_WithCallerAndExceptionAsJson()
         {
             var logger = LogFactory.GetLogger(typeof(LoggerTests));
+            string run = Guid.NewGuid().ToString("N");
 
-            logger.Info("plain message", "CallerOne");
-            logger.Error("ErrCode:TEST-100 failed", new InvalidOperationException("boom"), "CallerTwo");
+            logger.Info("plain message " + run, "CallerOne");
+            // Loggers of other types write to the same daily file without overwriting each other.
+            LogFactory.GetLogger(typeof(CoreTests)).Warning("from another type " + run, "CallerThree");
+            logger.Error("ErrCode:TEST-100 failed " + run, new InvalidOperationException("boom"), "CallerTwo");
 
             string file = Path.Combine(TestEnvironment.LogDirectory, $"Tests-{DateTime.Now:yyyyMMdd}.log");
             string text;
@@ -23,9 +26,10 @@ namespace Torritix.LANTERIX.Tests
                 text = reader.ReadToEnd();
             }
 
-            Assert.Contains($"[INF @ {typeof(LoggerTests).FullName} - CallerOne] plain message", text);
+            Assert.Contains($"[INF @ {typeof(LoggerTests).FullName} - CallerOne] plain message {run}", text);
+            Assert.Contains($"[WRN @ {typeof(CoreTests).FullName} - CallerThree] from another type {run}", text);
             Assert.Contains($"[ERR @ {typeof(LoggerTests).FullName} - CallerTwo] {{", text);
-            Assert.Contains("ErrCode:TEST-100 failed", text);
+            Assert.Contains("ErrCode:TEST-100 failed " + run, text);
             Assert.Contains("\"ExceptionType\": \"System.InvalidOperationException\"", text);
             Assert.Contains("boom", text);
         }

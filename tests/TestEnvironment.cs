@@ -76,12 +76,12 @@ namespace Torritix.LANTERIX.Tests
         }
 
         /// <summary>
-        /// Packs the test catalog's XML into a cab with Debian's gcab.
+        /// Packs a catalog's XML, the test catalog's by default, into a cab with Debian's gcab.
         /// </summary>
-        internal static void MakeCatalogCab(string cabPath)
+        internal static void MakeCatalogCab(string cabPath, string xmlPath = null)
         {
             string source = Path.Combine(NewFolder(), "DCSD_Catalog.xml");
-            File.Copy(DataPath("DCSD_Catalog.xml"), source);
+            File.Copy(xmlPath ?? DataPath("DCSD_Catalog.xml"), source);
             using (var gcab = System.Diagnostics.Process.Start("gcab", $"-c -n \"{cabPath}\" \"{source}\""))
             {
                 gcab.WaitForExit();
