@@ -136,5 +136,4 @@ namespace Torritix.LANTERIX.Tests
             }
         }
     }
-
 }
