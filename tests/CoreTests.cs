@@ -1,6 +1,7 @@
 using System.IO;
 using Torritix.LANTERIX.Core;
 using Torritix.LANTERIX.Core.Common;
+using Torritix.LANTERIX.Core.IO;
 using Xunit;
 
 namespace Torritix.LANTERIX.Tests
@@ -28,6 +29,18 @@ namespace Torritix.LANTERIX.Tests
             string malformed = Path.Combine(TestEnvironment.NewFolder(), "DCSD_Catalog.xml");
             File.WriteAllText(malformed, "<Manifest xmlns=\"openmanage/cm/dm\"><SoftwareComponent");
             Assert.Null(new XMLSerializer().Deserialize<Manifest>(malformed));
+        }
+
+        [Fact]
+        public void ReparsePoint_Create_MakesThisObjectALinkToTheTarget()
+        {
+            string folder = TestEnvironment.NewFolder();
+            var target = new FileInfo(Path.Combine(folder, "target.txt"));
+            File.WriteAllText(target.FullName, "target");
+            var link = new FileInfo(Path.Combine(folder, "link.txt"));
+
+            Assert.True(new ReparsePoint(link).Create(target));
+            Assert.Equal("target", File.ReadAllText(link.FullName));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Torritix.LANTERIX.Core;
 using Torritix.LANTERIX.Core.BiosAttributes;
@@ -93,6 +94,47 @@ namespace Torritix.LANTERIX.Tests
             var manager = new PrerequisiteManager(new IPrerequisiteCheck[] { new FakeCheck("Throws", null) });
 
             Assert.False(await manager.AreAllPrerequisitesMetAsync());
+        }
+
+        [Fact]
+        public async Task MeteredConnection_LoopbackAndTunnelAreSkipped_SlowAdapterIsMetered()
+        {
+            var loopback = new FakeInterface(NetworkInterfaceType.Loopback, 0);
+            var tunnel = new FakeInterface(NetworkInterfaceType.Tunnel, 100_000);
+            var fast = new FakeInterface(NetworkInterfaceType.Ethernet, 1_000_000_000);
+            var slow = new FakeInterface(NetworkInterfaceType.Wireless80211, 10_000_000);
+
+            Assert.True(await new MeteredConnectionChecker(new FakeNetwork(loopback, tunnel, fast)).IsMetAsync());
+            Assert.False(await new MeteredConnectionChecker(new FakeNetwork(loopback, slow)).IsMetAsync());
+        }
+
+        private sealed class FakeNetwork : INetworkInterfaceWrapper
+        {
+            private readonly NetworkInterface[] _interfaces;
+
+            public FakeNetwork(params NetworkInterface[] interfaces)
+            {
+                _interfaces = interfaces;
+            }
+
+            public bool GetIsNetworkAvailable() => true;
+
+            public NetworkInterface[] GetAllNetworkInterfaces() => _interfaces;
+        }
+
+        private sealed class FakeInterface : NetworkInterface
+        {
+            public FakeInterface(NetworkInterfaceType type, long speed)
+            {
+                NetworkInterfaceType = type;
+                Speed = speed;
+            }
+
+            public override NetworkInterfaceType NetworkInterfaceType { get; }
+
+            public override long Speed { get; }
+
+            public override OperationalStatus OperationalStatus => OperationalStatus.Up;
         }
 
         private sealed class FakeAttribute : IBiosAttribute

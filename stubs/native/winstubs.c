@@ -3,8 +3,9 @@
  * Linux, where Kernel32, Netapi32 and advapi32 do not exist. Mono's <dllmap> entries in the
  * *.config files beside the assemblies point those DLLs here. It answers as a machine that
  * finished first-run setup (OOBE) and is not joined to a cloud directory; a service start-type
- * change is printed. It also defines uname() for LD_PRELOAD, so that Mono reports the Windows
- * release in WINDOWS_RELEASE (default 10.0.19045) as the OS version.
+ * change is printed; symbolic links are made with symlink(). It also defines uname() for
+ * LD_PRELOAD, so that Mono reports the Windows release in WINDOWS_RELEASE (default 10.0.19045)
+ * as the OS version.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -13,6 +14,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/utsname.h>
+#include <unistd.h>
 
 typedef void (*oobe_callback)(void *context);
 
@@ -35,6 +37,13 @@ int RegisterWaitUntilOOBECompleted(oobe_callback callback, void *context, void *
 void UnregisterWaitUntilOOBECompleted(void *wait_handle)
 {
     (void)wait_handle;
+}
+
+/* Kernel32: a symbolic link at link_name to target; Linux links need no file/directory flag. */
+int CreateSymbolicLink(const char *link_name, const char *target, int flags)
+{
+    (void)flags;
+    return symlink(target, link_name) == 0;
 }
 
 /* Netapi32: a device that is not joined gets S_OK and no join information. */

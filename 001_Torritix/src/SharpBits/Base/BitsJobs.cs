@@ -110,8 +110,12 @@ namespace SharpBits.Base
                 disposed = true;
                 if (disposing)
                 {
-                    // Only the enumerator is released here. The BitsJob values in the dictionary
-                    // are not disposed.
+                    // The jobs are disposed before Clear drops the only references to them.
+                    foreach (BitsJob job in Values)
+                    {
+                        job.Dispose();
+                    }
+                    Clear();
                     if (jobList != null)
                     {
                         Marshal.ReleaseComObject(jobList);

@@ -75,12 +75,12 @@ internal class BiosAttribute : IBiosAttribute
             input["AttributeName"] = Name;
             input["AttributeValue"] = value.ToString();
 
-            var instance = wmiClass.GetInstances()
-                                   .OfType<ManagementObject>()
-                                   .FirstOrDefault();
+            using var instances = wmiClass.GetInstances();
+            using var instance = instances.OfType<ManagementObject>()
+                                          .FirstOrDefault();
             if (instance is not null)
             {
-                var output = instance.InvokeMethod(WmiSetAttributeMethod, input, null);
+                using var output = instance.InvokeMethod(WmiSetAttributeMethod, input, null);
                 var status = (int)output["Status"];
                 // Any status outside BiosStatus maps to Unknown rather than an undefined enum
                 // value.

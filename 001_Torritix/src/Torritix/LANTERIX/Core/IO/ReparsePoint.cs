@@ -70,7 +70,7 @@ namespace Torritix.LANTERIX.Core.IO
 
             // This object becomes the link and target is what it points to; the Win32 error is not
             // surfaced.
-            return CreateSymbolicLink(target.FullName, _fileSystemInfo.FullName, flags);
+            return CreateSymbolicLink(_fileSystemInfo.FullName, target.FullName, flags);
         }
 
         /// <summary>

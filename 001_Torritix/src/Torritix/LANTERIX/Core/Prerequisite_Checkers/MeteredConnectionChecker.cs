@@ -50,7 +50,9 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
             {
                 foreach (var networkInterface in networkInterfaces)
                 {
-                    if (networkInterface.OperationalStatus == OperationalStatus.Up)
+                    if (networkInterface.OperationalStatus == OperationalStatus.Up &&
+                        networkInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
+                        networkInterface.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
                     {
                         // Always passes 0; the actual cost is read inside IsNetworkCostlyAsync and
                         // not returned through this variable.
@@ -91,9 +93,9 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                 var costType = (NetworkCostType)networkCost;
                 Logger.Info($"Network cost type: {costType}", nameof(IsNetworkCostlyAsync));
 
-                // Unrestricted or unknown cost types count as not costly; a failed query also
-                // returns false.
-                return costType == NetworkCostType.Fixed || costType == NetworkCostType.Variable;
+                // The cost is a set of flags; unrestricted or unknown cost types count as not
+                // costly whatever else is set, and a failed query also returns false.
+                return costType.HasFlag(NetworkCostType.Fixed) || costType.HasFlag(NetworkCostType.Variable);
             }
             catch (Exception ex)
             {
