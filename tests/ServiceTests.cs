@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using Torritix.LANTERIX.Core;
 using Torritix.LANTERIX.Core.Configuration;
 using Xunit;
@@ -115,6 +117,19 @@ namespace Torritix.LANTERIX.Tests
                 Assert.True(service.Stop());
                 Assert.DoesNotContain("Service execution started.", service.WaitForLog("Service stopped."));
             }
+        }
+
+        [Fact]
+        public void UnobservedTaskException_IsLoggedAndObserved_NotRethrown()
+        {
+            string service = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_TorritixLANTERIXWinService", "bin", "Debug", "net48", "Torritix.LANTERIX.WinService.exe");
+            MethodInfo handler = Assembly.LoadFrom(Path.GetFullPath(service)).GetType("Torritix.LANTERIX.WinService.Program")
+                .GetMethod("OnUnobservedTaskException", BindingFlags.NonPublic | BindingFlags.Static);
+            var args = new UnobservedTaskExceptionEventArgs(new AggregateException(new InvalidOperationException("lost")));
+
+            handler.Invoke(null, new object[] { null, args });
+
+            Assert.True(args.Observed);
         }
     }
 }

@@ -9,6 +9,7 @@ namespace Torritix.LANTERIX.WinService
 {
     using System.Diagnostics;
     using System.Reflection;
+    using System.Runtime.ExceptionServices;
 
     using Torritix.LANTERIX.Core.Common;
     using Torritix.LANTERIX.Core.Configuration;
@@ -214,17 +215,22 @@ namespace Torritix.LANTERIX.WinService
             // Logger may still be null if the failure happened before logging was set up.
             Logger?.Fatal("ErrCode:AGNTINIT-101 " +
                           $"Unhandled exception caught. IsTerminating: {e.IsTerminating}", ex);
-            throw ex;
+            if (ex != null)
+            {
+                ExceptionDispatchInfo.Capture(ex).Throw();
+            }
         }
 
         private static void OnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            // Returning false for every inner exception makes Handle rethrow them as an
-            // AggregateException, leaving them unobserved by this handler.
+            // Each inner exception is logged and handled, so nothing is rethrown on the finalizer
+            // thread.
             e.Exception.Flatten().Handle(ex =>
             {
-                return false;
+                Logger?.Error("ErrCode:SRVINIT-106 Unobserved task exception caught.", ex);
+                return true;
             });
+            e.SetObserved();
         }
 
         #endregion
