@@ -275,8 +275,8 @@ namespace Torritix.LANTERIX.Security.Verification
                         {
                             throw new Exception($"WinVerifyTrust returned 0x{hResult:x8} for signature index {idx}");
                         }
-                        // WVTData is reloaded from unmanaged memory here so the close call below
-                        // passes back the state handle just returned.
+                        // WVTData is reloaded from unmanaged memory here to read the state handle
+                        // just returned.
                         GetCryptoProviderData(pWVTData, out ptrProvData, out WVTData, out CRYPT_PROVIDER_DATA provData);
 
                         for (int sgnrIdx = 0; sgnrIdx < provData.csSigners; sgnrIdx++)
@@ -310,9 +310,10 @@ namespace Torritix.LANTERIX.Security.Verification
                     finally
                     {
                         // Closing releases the state held by WinVerifyTrust; it runs even when
-                        // verification or parsing throws.
+                        // verification or parsing throws, with the state handle verify returned.
                         if (pWVTData != IntPtr.Zero)
                         {
+                            WVTData = (WINTRUST_DATA)Marshal.PtrToStructure(pWVTData, typeof(WINTRUST_DATA));
                             WVTData.dwStateAction = WTD_STATEACTION_CLOSE;
                             Marshal.StructureToPtr(WVTData, pWVTData, true);
                             WinVerifyTrust(hWnd, pgActionID, pWVTData);
