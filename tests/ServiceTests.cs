@@ -120,7 +120,7 @@ namespace Torritix.LANTERIX.Tests
         }
 
         [Fact]
-        public void UnobservedTaskException_IsLoggedAndObserved_NotRethrown()
+        public void UnobservedTaskException_IsObserved_NotRethrown()
         {
             string service = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_TorritixLANTERIXWinService", "bin", "Debug", "net48", "Torritix.LANTERIX.WinService.exe");
             MethodInfo handler = Assembly.LoadFrom(Path.GetFullPath(service)).GetType("Torritix.LANTERIX.WinService.Program")
