@@ -4,7 +4,7 @@
 # Stop it with: kill -TERM $(cat <lock file>)
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-bin="$here/002_TorritixLANTERIXWinService/bin/Debug/net48"
+bin="$here/src/Torritix.LANTERIX.WinService/bin/Debug/net48"
 exe="$bin/Torritix.LANTERIX.WinService.exe"
 if [ ! -f "$exe" ] || [ -n "$(find "$here" -path "$here/tests" -prune -o \( -name '*.cs' -o -name '*.csproj' -o -name '*.c' \) -newer "$exe" -print -quit)" ]; then
   dotnet build "$here/Torritix.sln" -nologo -v:q >&2

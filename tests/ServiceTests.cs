@@ -122,7 +122,7 @@ namespace Torritix.LANTERIX.Tests
         [Fact]
         public void UnobservedTaskException_IsObserved_NotRethrown()
         {
-            string service = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_TorritixLANTERIXWinService", "bin", "Debug", "net48", "Torritix.LANTERIX.WinService.exe");
+            string service = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "src", "Torritix.LANTERIX.WinService", "bin", "Debug", "net48", "Torritix.LANTERIX.WinService.exe");
             MethodInfo handler = Assembly.LoadFrom(Path.GetFullPath(service)).GetType("Torritix.LANTERIX.WinService.Program")
                 .GetMethod("OnUnobservedTaskException", BindingFlags.NonPublic | BindingFlags.Static);
             var args = new UnobservedTaskExceptionEventArgs(new AggregateException(new InvalidOperationException("lost")));
