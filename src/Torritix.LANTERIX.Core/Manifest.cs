@@ -288,11 +288,8 @@ public class OperatingSystem
     [XmlAttribute("minorVersion")]
     public int MinorVersion { get; set; }
 
-    /// <summary>
-    /// Only the attribute name binds. The lowercase property name has no effect on parsing.
-    /// </summary>
     [XmlAttribute("buildNumber")]
-    public int buildNumber { get; set; }
+    public int BuildNumber { get; set; }
 
     [XmlAttribute("spMajorVersion")]
     public int SpMajorVersion { get; set; }

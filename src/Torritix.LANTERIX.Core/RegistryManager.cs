@@ -27,12 +27,10 @@ namespace Torritix.LANTERIX.Core
             // errors from it, while every other method logs and swallows them.
             try
             {
-                RegistryKey key;
                 // Opens the key if it exists, or creates it together with any missing parent keys.
-                key = Registry.LocalMachine.CreateSubKey(path);
-                key?.Close();
+                Registry.LocalMachine.CreateSubKey(path)?.Close();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-100 Error creating registry key: ", ex, nameof(CreateRegistryKey));
                 throw;
@@ -57,7 +55,7 @@ namespace Torritix.LANTERIX.Core
                     key?.SetValue(keyName, value, valueKind);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-101 Error adding registry key: ", ex, nameof(AddRegistryKey));
             }
@@ -80,7 +78,7 @@ namespace Torritix.LANTERIX.Core
                     return key?.GetValue(keyName);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-102 Error reading registry value: ", ex, nameof(ReadValue));
                 return null;
@@ -104,7 +102,7 @@ namespace Torritix.LANTERIX.Core
                     key?.SetValue(keyName, value);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-103 Error writing registry value: ", ex, nameof(WriteValue));
             }
@@ -122,7 +120,7 @@ namespace Torritix.LANTERIX.Core
                 // removed.
                 Registry.LocalMachine.DeleteSubKeyTree(path, false);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-105 Error deleting registry key: ", ex, nameof(DeleteKey));
             }
@@ -143,7 +141,7 @@ namespace Torritix.LANTERIX.Core
                     key?.DeleteValue(keyName, false);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:REGCHK-106 Error deleting registry value: ", ex, nameof(DeleteValue));
             }

@@ -18,9 +18,7 @@ namespace Torritix.LANTERIX.Core
             // Same operations as RegistryManager, but under HKEY_CURRENT_USER and without
             // try/catch, so every registry exception reaches the caller. The hive belongs to the
             // account running the process.
-            RegistryKey key;
-            key = Registry.CurrentUser.CreateSubKey(path);
-            key?.Close();
+            Registry.CurrentUser.CreateSubKey(path)?.Close();
         }
 
         /// <summary>

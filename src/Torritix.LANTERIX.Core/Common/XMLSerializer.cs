@@ -31,8 +31,7 @@ public class XMLSerializer
             return default;
         }
 
-        T obj;
-        obj = default;
+        T obj = default;
         try
         {
             Logger.Info("Deserializing XML file.", nameof(Deserialize));

@@ -106,12 +106,8 @@ namespace Torritix.LANTERIX.Core.IO
                         return false;
                     }
 
-                    int dummy;
-
                     // Only the header bytes are passed as input, matching the zero data length.
-                    var r = DeviceIoControl(safeHandle.DangerousGetHandle(), FSCTL_DELETE_REPARSE_POINT, p, REPARSE_DATA_BUFFER_HEADER_SIZE, IntPtr.Zero, 0, out dummy, IntPtr.Zero);
-
-                    return r;
+                    return DeviceIoControl(safeHandle.DangerousGetHandle(), FSCTL_DELETE_REPARSE_POINT, p, REPARSE_DATA_BUFFER_HEADER_SIZE, IntPtr.Zero, 0, out _, IntPtr.Zero);
                 }
             }
             finally
@@ -130,7 +126,7 @@ namespace Torritix.LANTERIX.Core.IO
         {
             // The handle is owned, so disposing it closes it; an invalid handle is left for the
             // caller to test.
-            var safeHandle = new SafeFileHandle(
+            return new SafeFileHandle(
                 CreateFile(
                     fileSystemObject.FullName,
                     desiredAccess,
@@ -139,8 +135,6 @@ namespace Torritix.LANTERIX.Core.IO
                     ECreationDisposition.OpenExisting,
                     EFlagsAndAttributes.BackupSemantics | EFlagsAndAttributes.OpenReparsePoint,
                     IntPtr.Zero), true);
-
-            return safeHandle;
         }
 
         /// <summary>
@@ -166,9 +160,7 @@ namespace Torritix.LANTERIX.Core.IO
                         return 0;
                     }
 
-                    int dummy;
-
-                    if (DeviceIoControl(safeHandle.DangerousGetHandle(), FSCTL_GET_REPARSE_POINT, IntPtr.Zero, 0, outBuffer, outBufferSize, out dummy, IntPtr.Zero))
+                    if (DeviceIoControl(safeHandle.DangerousGetHandle(), FSCTL_GET_REPARSE_POINT, IntPtr.Zero, 0, outBuffer, outBufferSize, out _, IntPtr.Zero))
                     {
                         var reparseData = (REPARSE_DATA_BUFFER)Marshal.PtrToStructure(outBuffer, typeof(REPARSE_DATA_BUFFER));
 

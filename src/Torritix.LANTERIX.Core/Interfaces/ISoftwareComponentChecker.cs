@@ -15,13 +15,13 @@ public interface ISoftwareComponentChecker
     /// </summary>
     /// <typeparam name="T">Softwareinstaller Type</typeparam>
     /// <param name="component">software installer object</param>
-    /// <param name="MsiUpgradeCode">function to fetch the msi upgrade code from T object</param>
-    /// <param name="PackageName">function to fetch the package name from the T object</param>
+    /// <param name="getMsiUpgradeCode">function to fetch the msi upgrade code from T object</param>
+    /// <param name="getPackageName">function to fetch the package name from the T object</param>
     /// <returns></returns>
     bool IsSoftwareInstalled<T>(
         T component,
-        Func<T, string> MsiUpgradeCode,
-        Func<T, string> PackageName);
+        Func<T, string> getMsiUpgradeCode,
+        Func<T, string> getPackageName);
 
     /// <summary>
     /// Fetches the persisted software status from the registry

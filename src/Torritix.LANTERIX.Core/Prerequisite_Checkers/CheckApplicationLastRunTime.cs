@@ -1,3 +1,4 @@
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Core.Configuration;
 using Torritix.LANTERIX.Logger.Interface;
 using Torritix.LANTERIX.Logger.Helper;
@@ -21,7 +22,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         /// <summary>
         /// Gets the name of the prerequisite check.
         /// </summary>
-        public string Name { get; } = "DCSDLastRebootCheck";
+        public string Name { get; } = ApplicationConstants.DCSDLastRebootCheck;
 
         /// <summary>
         /// Asynchronously determines if the prerequisite check has been met.
@@ -80,7 +81,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
             {
                 // RegistryManager.ReadValue already returns null on error, so the catch below
                 // mainly guards parsing.
-                object value = RegistryManager.ReadValue(ApplicationData.RegistryKey, "LastRuntime");
+                object value = RegistryManager.ReadValue(ApplicationData.RegistryKey, ApplicationRegName.LastRuntime);
                 if (value != null)
                 {
                     // A value stored with a non-string kind is treated as absent.
@@ -115,7 +116,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                 // missing. Only CreateRegistryKey rethrows, so it is the path to the access-denied
                 // handler below.
                 RegistryManager.CreateRegistryKey(ApplicationData.RegistryKey);
-                RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, "LastRuntime", time.ToString("yyyy-MM-dd HH:mm:ss"), RegistryValueKind.String);
+                RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, ApplicationRegName.LastRuntime, time.ToString("yyyy-MM-dd HH:mm:ss"), RegistryValueKind.String);
             }
             catch (UnauthorizedAccessException uex)
             {

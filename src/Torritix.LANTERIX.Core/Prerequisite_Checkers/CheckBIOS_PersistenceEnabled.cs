@@ -1,3 +1,4 @@
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Core.BiosAttributes;
 using Torritix.LANTERIX.Core.Configuration;
 using Torritix.LANTERIX.Logger.Interface;
@@ -17,7 +18,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         /// <summary>
         /// Gets the name of the prerequisite check.
         /// </summary>
-        public string Name { get; } = "BIOS_PersistenceSupportedPlatform_Check";
+        public string Name { get; } = ApplicationConstants.BIOS_PersistenceSupportedPlatform_Check;
         /// <summary>
         /// The result comes from the firmware attribute when it is readable. Otherwise it comes
         /// from the last state saved under HKEY_LOCAL_MACHINE, and otherwise it is false.
@@ -61,7 +62,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                     enabled = false;
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error("ErrCode:BIOSPRTNT-103 Failed to get BIOS Persistence setting.", ex, nameof(IsBIOSPersistenceEnabled));
             }
@@ -83,7 +84,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                 bool result;
                 try
                 {
-                    object obj = RegistryManager.ReadValue(ApplicationData.RegistryKey, "PersistenceState");
+                    object obj = RegistryManager.ReadValue(ApplicationData.RegistryKey, ApplicationRegName.PersistenceState);
                     // Enum.TryParse accepts the name written below or a numeric string.
                     if (obj == null || !Enum.TryParse(obj.ToString(), out state))
                     {
@@ -114,12 +115,12 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                     // is missing.
                     RegistryManager.CreateRegistryKey(ApplicationData.RegistryKey);
                     // With String kind, the enum is stored as its name, "Enabled".
-                    RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, "PersistenceState", PersistenceState.Enabled.ToString(), RegistryValueKind.String);
+                    RegistryManager.AddRegistryKey(ApplicationData.RegistryKey, ApplicationRegName.PersistenceState, PersistenceState.Enabled.ToString(), RegistryValueKind.String);
                 }
                 else
                 {
                     // The disabled state is stored as the absence of the value.
-                    RegistryManager.DeleteValue(ApplicationData.RegistryKey, "PersistenceState");
+                    RegistryManager.DeleteValue(ApplicationData.RegistryKey, ApplicationRegName.PersistenceState);
                 }
             }
             catch (UnauthorizedAccessException)

@@ -1,4 +1,5 @@
 using Torritix.LANTERIX.Logger.Interface;
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Core.Interfaces;
 using System;
 using System.IO;
@@ -22,7 +23,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         /// <summary>
         /// Gets the name of the prerequisite check.
         /// </summary>
-        public string Name { get; } = "DCSDCabFileAging";
+        public string Name { get; } = ApplicationConstants.DCSDCabFileAging;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CheckCabfileExpiration"/> class.

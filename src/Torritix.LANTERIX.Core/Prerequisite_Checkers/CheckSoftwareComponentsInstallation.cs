@@ -2,6 +2,7 @@ using System;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using Microsoft.Win32;
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Core.Interfaces;
 using Torritix.LANTERIX.Core.Configuration;
 
@@ -15,20 +16,20 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         /// Installed means an upgrade-code key exists in the installer registry; the product
         /// version is not checked.
         /// </summary>
-        public bool IsSoftwareInstalled<T>(T component, Func<T, string> MsiUpgradeCode, Func<T, string> PackageName)
+        public bool IsSoftwareInstalled<T>(T component, Func<T, string> getMsiUpgradeCode, Func<T, string> getPackageName)
         {
             // Converts the upgrade code into the registry form used as the key name; an empty
             // result means the code could not be converted.
-            string upgradeCode = ConvertUpgradeCodeToProductCode.ConvertToRegistryFormatUpgradeCode(MsiUpgradeCode(component));
-            var packageName = PackageName(component);
+            string upgradeCode = ConvertUpgradeCodeToProductCode.ConvertToRegistryFormatUpgradeCode(getMsiUpgradeCode(component));
+            var packageName = getPackageName(component);
             if (string.IsNullOrEmpty(upgradeCode))
             {
-                Logger.Warning("Software Component Package " + packageName + " MSI upgrade code " + MsiUpgradeCode(component) + " is not valid.", nameof(IsSoftwareInstalled));
+                Logger.Warning("Software Component Package " + packageName + " MSI upgrade code " + getMsiUpgradeCode(component) + " is not valid.", nameof(IsSoftwareInstalled));
                 return false;
             }
 
             // Construct the registry path for the UpgradeCode
-            string productCodePath = $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UpgradeCodes\{upgradeCode}";
+            string productCodePath = $@"{ApplicationConstants.UpgradeCodeRegistryKey}\{upgradeCode}";
 
             try
             {
@@ -61,7 +62,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         {
             try
             {
-                string registryPath = ApplicationData.GetRegistryKey("PersistedSWStatus");
+                string registryPath = ApplicationData.GetRegistryKey(ApplicationRegKey.PersistedSWStatus);
                 object value = RegistryManager.ReadValue(registryPath, upgradeCode);
                 if (value == null)
                     return null;
@@ -85,7 +86,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         {
             try
             {
-                string fullKey = ApplicationData.GetRegistryKey("PersistedSWStatus");
+                string fullKey = ApplicationData.GetRegistryKey(ApplicationRegKey.PersistedSWStatus);
 
                 // The key is created first so that writing the value succeeds on first use.
                 RegistryManager.CreateRegistryKey(fullKey);

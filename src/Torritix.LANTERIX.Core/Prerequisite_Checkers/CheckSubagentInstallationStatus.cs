@@ -1,3 +1,4 @@
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using Microsoft.Win32;
@@ -23,7 +24,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                 return false;
             }
 
-            string productCodePath = $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UpgradeCodes\{upgradeCode}";
+            string productCodePath = $@"{ApplicationConstants.UpgradeCodeRegistryKey}\{upgradeCode}";
 
             try
             {

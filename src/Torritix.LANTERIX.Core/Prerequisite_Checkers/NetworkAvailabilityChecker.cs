@@ -1,3 +1,4 @@
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using System;
@@ -18,7 +19,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         /// <summary>
         /// The factory matches this name, case-insensitively, against the enabled check list.
         /// </summary>
-        public string Name { get; } = "DCSDCheckNetworkAvailability";
+        public string Name { get; } = ApplicationConstants.DCSDCheckNetworkAvailability;
 
         /// <summary>
         /// Checks if the internet connection is available.

@@ -17,18 +17,17 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         {
             try
             {
-                object readVal = RegistryManager.ReadValue(ApplicationData.GetRegistryKey("DebugConfig"), "SkipDownload");
-                if (readVal != null && readVal is int)
+                object readVal = RegistryManager.ReadValue(ApplicationData.GetRegistryKey(ApplicationRegKey.DebugConfig), ApplicationRegName.SkipDownload);
+                if (readVal is int value)
                 {
-                    int value = (int)readVal;
                     //Since the flag is enabled, we need to skip the download & unzip functionalites
-                    return ((value == 1));
+                    return value == 1;
                 }
                 return false;
             }
             catch (Exception e)
             {
-                Logger.Error("ErrCode:REGCHK-102 "+ "Exception while checking cab file registry: ", e, "CheckCabFileRegistryExistsToSkipDownload");
+                Logger.Error("ErrCode:REGCHK-102 Exception while checking cab file registry: ", e, nameof(CheckCabFileRegistryExistsToSkipDownload));
             }
             return false;
         }
@@ -40,18 +39,17 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
         {
             try
             {
-                object readVal = RegistryManager.ReadValue(ApplicationData.GetRegistryKey("DebugConfig"), "SkipExtractFile");
-                if (readVal != null && readVal is int)
+                object readVal = RegistryManager.ReadValue(ApplicationData.GetRegistryKey(ApplicationRegKey.DebugConfig), ApplicationRegName.SkipExtractFile);
+                if (readVal is int value)
                 {
-                    int value = (int)readVal;
                     //Since the flag is enabled, we need to skip the download & unzip functionalites
-                    return ((value == 1));
+                    return value == 1;
                 }
                 return false;
             }
             catch(Exception e)
             {
-                Logger.Error("ErrCode:REGCHK-102 " + "Exception while checking manifest file registry: ", e, "CheckManifestFileRegistryExistsToSkipExtraction");
+                Logger.Error("ErrCode:REGCHK-102 Exception while checking manifest file registry: ", e, nameof(CheckManifestFileRegistryExistsToSkipExtraction));
             }
             return false;
         }
