@@ -288,8 +288,11 @@ public class OperatingSystem
     [XmlAttribute("minorVersion")]
     public int MinorVersion { get; set; }
 
+    /// <summary>
+    /// Only the attribute name binds. The lowercase property name has no effect on parsing.
+    /// </summary>
     [XmlAttribute("buildNumber")]
-    public int BuildNumber { get; set; }
+    public int buildNumber { get; set; }
 
     [XmlAttribute("spMajorVersion")]
     public int SpMajorVersion { get; set; }
