@@ -2,6 +2,7 @@ using System.Configuration.Install;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Text;
+using Torritix.LANTERIX.Core.Application_Constants;
 
 namespace Torritix.LANTERIX.WinService
 {
@@ -94,7 +95,7 @@ namespace Torritix.LANTERIX.WinService
             this.dcsdInstaller.DelayedAutoStart = true;
             this.dcsdInstaller.Description = "When this connected service is enabled, Torritix maintains support and service resources on this PC.";
             this.dcsdInstaller.DisplayName = "Torritix Connected Service Delivery";
-            this.dcsdInstaller.ServiceName = "TorritixConnectedServiceDelivery";
+            this.dcsdInstaller.ServiceName = ApplicationConstants.DCSDServiceName;
             this.dcsdInstaller.StartType = ServiceStartMode.Automatic;
             this.dcsdInstaller.AfterInstall += new InstallEventHandler(dcsdInstaller_AfterInstall);
             // DCSD_Service_Installer

@@ -1,4 +1,3 @@
-using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 using System;
 using System.IO;
@@ -77,7 +76,7 @@ namespace Torritix.LANTERIX.WinService
         private static int Main(string[] args)
         {
             // Add the event handler for handling unhandled exceptions to the event.
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
+            AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
             // Handlers are attached before any other work so failures during initialisation also
             // reach the event log.
@@ -90,13 +89,13 @@ namespace Torritix.LANTERIX.WinService
                 // Initialize the AppData path.
                 ApplicationData.Initialize(ApplicationName);
 
-                string logFilePath = ApplicationData.GetLocalPath("Logs");
+                string logFilePath = ApplicationData.GetLocalPath(ApplicationFolder.Logs);
 
                 // Create log factory.
                 LogFactory.Initialize("DCSDService", logFilePath);
 
                 // Create download directory.
-                CreateDirectory(ApplicationData.GetLocalPath(@"..\Shared\Downloads"));
+                CreateDirectory(ApplicationData.GetLocalPath(ApplicationFolder.Downloads));
 
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 var infoAttribute = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
@@ -182,11 +181,10 @@ namespace Torritix.LANTERIX.WinService
         /// </returns>
         private static string CreateDirectory(string path)
         {
-            var directoryInfo = path;
             try
             {
-                Directory.CreateDirectory(directoryInfo);
-                return directoryInfo;
+                Directory.CreateDirectory(path);
+                return path;
             }
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {

@@ -1,4 +1,6 @@
 using System.ServiceProcess;
+using Torritix.LANTERIX.Core;
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Core.Interfaces;
 using Torritix.LANTERIX.Logger.Interface;
 using Torritix.LANTERIX.Logger.Helper;
@@ -136,7 +138,7 @@ namespace Torritix.LANTERIX.WinService
                 Application.Exit();
                 // The wait is bounded by StopTimeoutInterval, here 10 seconds, so a stuck pass
                 // cannot hold up the stop indefinitely.
-                StopExcecutionTask("SRVINIT-103", StopTimeoutInterval);
+                StopExecutionTask(ServiceInitErrorCodes.OnStopFailure, StopTimeoutInterval);
                 Logger.Info("Service stopped.", nameof(OnStop));
             }
         }
@@ -215,7 +217,7 @@ namespace Torritix.LANTERIX.WinService
             }
             catch (Exception ex)
             {
-                Logger.Error($"ErrCode:SRVINIT-104 Exception occurred:", ex, nameof(StartExecutionAsync));
+                Logger.Error("ErrCode:SRVINIT-104 Exception occurred:", ex, nameof(StartExecutionAsync));
             }
             finally
             {
@@ -257,7 +259,7 @@ namespace Torritix.LANTERIX.WinService
         /// fields. Both are always null afterwards, even if a step throws. It is safe to call when
         /// nothing is running.
         /// </summary>
-        private void StopExcecutionTask(string errorCode, TimeSpan timeout)
+        private void StopExecutionTask(string errorCode, TimeSpan timeout)
         {
             try
             {
@@ -265,7 +267,7 @@ namespace Torritix.LANTERIX.WinService
             }
             catch (Exception ex)
             {
-                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExcecutionTask));
+                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExecutionTask));
             }
 
             try
@@ -276,7 +278,7 @@ namespace Torritix.LANTERIX.WinService
             }
             catch (Exception ex)
             {
-                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExcecutionTask));
+                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExecutionTask));
             }
 
             try
@@ -286,7 +288,7 @@ namespace Torritix.LANTERIX.WinService
             }
             catch (Exception ex)
             {
-                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExcecutionTask));
+                Logger.Error("ErrCode:" + errorCode + " Exception occurred.", ex, nameof(StopExecutionTask));
             }
             finally
             {
@@ -325,7 +327,7 @@ namespace Torritix.LANTERIX.WinService
 
             var swComponentFilter = _serviceProvider.GetRequiredService<SWComponentFilterOperation>();
             // Only the first component that passes all three support checks is used, below.
-            List<SoftwareComponent>? nonOtaComponents = swComponentFilter.GetSoftwareComponents(_manifest, isOtaOnly: true, updateType: "non-ota");
+            List<SoftwareComponent>? nonOtaComponents = swComponentFilter.GetSoftwareComponents(_manifest, isOtaOnly: true, updateType: ApplicationConstants.DCSD_Subagent_InstallationPhase);
             if (nonOtaComponents == null || !nonOtaComponents.Any())
             {
                 return false;
@@ -359,7 +361,7 @@ namespace Torritix.LANTERIX.WinService
             string softwarePath = component.Path ?? string.Empty;
             string fileName = Path.GetFileName(softwarePath);
 
-            string downloadPath = Path.Combine(ApplicationData.GetLocalPath("Software"), fileName);
+            string downloadPath = Path.Combine(ApplicationData.GetLocalPath(ApplicationFolder.Software), fileName);
             var retryOperation = _serviceProvider.GetRequiredService<IDownloadRetryOperation>();
             bool downloadSucceeded = await retryOperation.DownloadWithExponentialBackoffRetryAsync(downloadUrl, downloadPath, token, ApplicationData.Name, component);
             if (!downloadSucceeded)
@@ -369,7 +371,7 @@ namespace Torritix.LANTERIX.WinService
 
             // The log folder is created before the installer runs, since the logging arguments may
             // point into it.
-            string installationLogPath = ApplicationData.GetLocalPath("InstallationLogs");
+            string installationLogPath = ApplicationData.GetLocalPath(ApplicationFolder.InstallationLogs);
             if (!Directory.Exists(installationLogPath))
             {
                 Directory.CreateDirectory(installationLogPath);
@@ -399,7 +401,7 @@ namespace Torritix.LANTERIX.WinService
 
         private PrerequisiteManager CreateCabFileAgeingPrerequisiteManager()
         {
-            return CreatePrerequisiteManager("DCSDCabFileAging");
+            return CreatePrerequisiteManager(ApplicationConstants.DCSDCabFileAging);
         }
 
         /// <summary>
@@ -454,7 +456,7 @@ namespace Torritix.LANTERIX.WinService
                 {
                     if (!_stoppingTokenSource.IsCancellationRequested)
                     {
-                        StopExcecutionTask("SRVINIT-105", Timeout.InfiniteTimeSpan);
+                        StopExecutionTask(ServiceInitErrorCodes.ShedulerFailure, Timeout.InfiniteTimeSpan);
                         _executionTokenSource = new();
                         _mainTask = Task.Run(async () =>
                         {
@@ -504,7 +506,7 @@ namespace Torritix.LANTERIX.WinService
                 {
                     if (!_stoppingTokenSource.IsCancellationRequested)
                     {
-                        StopExcecutionTask("SRVINIT-105", Timeout.InfiniteTimeSpan);
+                        StopExecutionTask(ServiceInitErrorCodes.ShedulerFailure, Timeout.InfiniteTimeSpan);
                         var scheduledTime = UpdateScheduler();
                         Logger.Info($"Service execution is re-scheduled to run at {scheduledTime:yyyy-MM-dd HH:mm:ss}.",
                                     nameof(OnSystemTimeChanged));
@@ -560,7 +562,7 @@ namespace Torritix.LANTERIX.WinService
                 }
 
                 // Open a handle to the service
-                serviceHandle = OpenService(scmHandle, "TorritixConnectedServiceDelivery", SERVICE_ALL_ACCESS);
+                serviceHandle = OpenService(scmHandle, ApplicationConstants.DCSDServiceName, SERVICE_ALL_ACCESS);
                 if (serviceHandle == IntPtr.Zero)
                 {
                     Logger.Error($"OpenService failed. Win32Error={Marshal.GetLastWin32Error()}", nameof(ChangeServiceStartup));
@@ -605,7 +607,7 @@ namespace Torritix.LANTERIX.WinService
         private void InitializeComponent()
         {
             components = new Container();
-            this.ServiceName = "TorritixConnectedServiceDelivery";
+            this.ServiceName = ApplicationConstants.DCSDServiceName;
         }
     }
 }
