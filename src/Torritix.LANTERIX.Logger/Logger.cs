@@ -1,8 +1,6 @@
 #region Namespaces
 using System;
 using Serilog;
-// Type alias to resolve ambiguity
-using ILegacyLog = Serilog.ILogger;
 using System.Runtime.CompilerServices;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -12,7 +10,7 @@ using System.Text.Json;
 namespace Torritix.LANTERIX.Logger;
 
 /// <summary>
-/// Provides logging functionality using a configurable legacy logger.
+/// Provides logging functionality using a configurable Serilog logger.
 /// </summary>
 internal sealed class Logger : Interface.ILog
 {
@@ -20,7 +18,7 @@ internal sealed class Logger : Interface.ILog
     /// This is the per-type logger from LoggerProvider, which already carries SubSystem and
     /// SourceContext. Every call only adds CallerName.
     /// </summary>
-    private readonly ILegacyLog _logger;
+    private readonly ILogger _logger;
     
     // Predefined JsonSerializerOptions to reuse and avoid repeated instantiation inside methods
     private static readonly JsonSerializerOptions LoggerSerializerOptions = new JsonSerializerOptions
@@ -30,10 +28,10 @@ internal sealed class Logger : Interface.ILog
     };
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="Logger"/> class that wraps the specified legacy logger.
+    /// Initializes a new instance of the <see cref="Logger"/> class that wraps the specified Serilog logger.
     /// </summary>
-    /// <param name="logger">The underlying legacy logger instance.</param>
-    public Logger(ILegacyLog logger)
+    /// <param name="logger">The underlying Serilog logger instance.</param>
+    public Logger(ILogger logger)
     {
         _logger = logger;
     }
