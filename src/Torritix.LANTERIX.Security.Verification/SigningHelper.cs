@@ -235,16 +235,16 @@ namespace Torritix.LANTERIX.Security.Verification
                 pcwszFilePath = Marshal.StringToHGlobalAuto(fileName);
                 // The file path buffer must outlive every WinVerifyTrust call, so it is freed only
                 // in the outer finally.
-                ptrFile = GetWinTrusFilePointer(pcwszFilePath);
+                ptrFile = GetWinTrustFilePointer(pcwszFilePath);
                 WINTRUST_DATA WVTData = GetWinTrustDataForFile(ptrFile);
                 // On Windows 8 and later this allocates the settings buffer; earlier versions
                 // leave it zero and only the primary signature is read.
-                WINTRUST_SIGNATURE_SETTINGS m_Settings = GetWinTrustSignatureSettings(ref pSignatureSettings);
-                WVTData = SetSignatureSettingsIntoWinTrustData(pSignatureSettings, WVTData, m_Settings);
+                WINTRUST_SIGNATURE_SETTINGS settings = GetWinTrustSignatureSettings(ref pSignatureSettings);
+                WVTData = SetSignatureSettingsIntoWinTrustData(pSignatureSettings, WVTData, settings);
 
                 // This first call only asks for the secondary signature count; its state action is
                 // ignore, so no state needs closing.
-                PerformGenericAthenticodeSignatureTrustValidation(out pgActionID, out pWVTData, WVTData, out IntPtr hWnd, out int hResult);
+                PerformGenericAuthenticodeSignatureTrustValidation(out pgActionID, out pWVTData, WVTData, out IntPtr hWnd, out int hResult);
                 if (hResult != 0)
                 {
                     throw new Exception($"WinVerifyTrust returned 0x{hResult:x8}");
@@ -254,16 +254,16 @@ namespace Torritix.LANTERIX.Security.Verification
                 {
                     // Reread the settings from unmanaged memory because WinVerifyTrust writes
                     // cSecondarySigs back into that buffer.
-                    m_Settings = (WINTRUST_SIGNATURE_SETTINGS)Marshal.PtrToStructure(pSignatureSettings, typeof(WINTRUST_SIGNATURE_SETTINGS));
+                    settings = (WINTRUST_SIGNATURE_SETTINGS)Marshal.PtrToStructure(pSignatureSettings, typeof(WINTRUST_SIGNATURE_SETTINGS));
                 }
 
                 // Iterate through all the signatures
-                int numSignatures = m_Settings.cSecondarySigs + 1;
+                int numSignatures = settings.cSecondarySigs + 1;
                 // With one primary and two secondary signatures, cSecondarySigs is 2 and the loop
                 // runs three times, for indexes 0 to 2.
                 for (int idx = 0; idx < numSignatures; idx++)
                 {
-                    m_Settings = SetSignatureIndexToVerifySpecific(pSignatureSettings, m_Settings, idx);
+                    settings = SetSignatureIndexToVerifySpecific(pSignatureSettings, settings, idx);
 
                     // Each signature is verified with fresh state, so the verify and close pair
                     // must stay matched per iteration.
@@ -299,7 +299,7 @@ namespace Torritix.LANTERIX.Security.Verification
                                     info = SetHashAlgorithmNameIntoSigningInfo(info, Signer);
 
                                     // Set the verification date/time for the signature
-                                    info = SetHashAlgorithmVerificationDateTimeInfoSigningInfo(provData, info, ProvSigner);
+                                    info = SetVerificationDateTimeIntoSigningInfo(provData, info, ProvSigner);
 
                                     // Set the certificate
                                     SetCertIntoSigningInfo(list, info, ptrProvSigner);
@@ -355,7 +355,7 @@ namespace Torritix.LANTERIX.Security.Verification
             }
         }
 
-        private static SigningInfo SetHashAlgorithmVerificationDateTimeInfoSigningInfo(CRYPT_PROVIDER_DATA provData, SigningInfo info, CRYPT_PROVIDER_SGNR ProvSigner)
+        private static SigningInfo SetVerificationDateTimeIntoSigningInfo(CRYPT_PROVIDER_DATA provData, SigningInfo info, CRYPT_PROVIDER_SGNR ProvSigner)
         {
             // Both halves must differ before the verify-as-of time is taken as a timestamp;
             // otherwise TimeStamp stays default.
@@ -446,7 +446,7 @@ namespace Torritix.LANTERIX.Security.Verification
             return signatureSettings;
         }
 
-        private static void PerformGenericAthenticodeSignatureTrustValidation(out IntPtr pgActionID, out IntPtr pWVTData, WINTRUST_DATA WVTData, out IntPtr hWnd, out int hResult)
+        private static void PerformGenericAuthenticodeSignatureTrustValidation(out IntPtr pgActionID, out IntPtr pWVTData, WINTRUST_DATA WVTData, out IntPtr hWnd, out int hResult)
         {
             // The GUID bytes are copied to unmanaged memory because WinVerifyTrust takes the
             // action ID by pointer.
@@ -516,7 +516,7 @@ namespace Torritix.LANTERIX.Security.Verification
             return signatureSettings;
         }
 
-        private static IntPtr GetWinTrusFilePointer(IntPtr pcwszFilePath)
+        private static IntPtr GetWinTrustFilePointer(IntPtr pcwszFilePath)
         {
             var wtFileInfo = new WINTRUST_FILE_INFO
             {

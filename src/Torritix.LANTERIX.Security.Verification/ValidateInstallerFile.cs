@@ -42,11 +42,11 @@ namespace Torritix.LANTERIX.Security.Verification
                 {
                     // Hash, signature and size checks run in that order and the first failure
                     // returns false.
-                    string hashValue = softwareComponent.Cryptography.Hash.Value.ToString();
+                    string hashValue = softwareComponent.Cryptography.Hash.Value;
                     long fileSize = softwareComponent.Size;
                     // Uppercasing lets lowercase catalogue names such as "sha256" map to a
                     // supported type.
-                    HashType hashType = GetHashType(softwareComponent.Cryptography.Hash.Algorithm.ToUpper().ToString());
+                    HashType hashType = GetHashType(softwareComponent.Cryptography.Hash.Algorithm.ToUpper());
 
                     if (!VerificationProvider.VerifyHash(filePath, hashValue, hashType))
                     {

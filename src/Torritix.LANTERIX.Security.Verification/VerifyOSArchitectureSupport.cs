@@ -30,11 +30,11 @@ namespace Torritix.LANTERIX.Security.Verification
             // A null component counts as unsupported and is only logged as a warning.
             if (softwareComponent == null)
             {
-                Logger.Warning($"Software component cannot be null. Skipping validation.", nameof(IsOSArchitectureSupported));
+                Logger.Warning("Software component cannot be null. Skipping validation.", nameof(IsOSArchitectureSupported));
                 return false;
             }
 
-            Logger.Info($"Validating software component's supported operating systems architecture against machines operating system architecture", nameof(IsOSArchitectureSupported));
+            Logger.Info("Validating software component's supported operating systems architecture against machines operating system architecture", nameof(IsOSArchitectureSupported));
 
             try
             {

@@ -43,9 +43,8 @@ namespace Torritix.LANTERIX.Security.Verification
                                                     .ToList();
 
                 // A manifest with no IDs is treated as unsupported, so no WMI query is made.
-                if (allSystemIds.Any()==false)
+                if (!allSystemIds.Any())
                 {
-                    
                     Logger.Info("No system IDs found in the manifest.", nameof(VerifySystem));
                     return false;
                 }

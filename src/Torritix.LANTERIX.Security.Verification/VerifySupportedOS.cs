@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using Torritix.LANTERIX.Core.Application_Constants;
 using Torritix.LANTERIX.Logger.Helper;
 using Torritix.LANTERIX.Logger.Interface;
 
@@ -52,9 +53,9 @@ namespace Torritix.LANTERIX.Security.Verification
                     return false;
                 }
 
-                // 18362 is the minimum build accepted. A build larger than int.MaxValue throws in
-                // Convert.ToInt32 and is caught as unsupported.
-                bool isSupported = 18362 <= Convert.ToInt32(buildNumber);
+                // MinimumBuildNo is the minimum build accepted. A build larger than int.MaxValue
+                // throws in Convert.ToInt32 and is caught as unsupported.
+                bool isSupported = ApplicationConstants.MinimumBuildNo <= Convert.ToInt32(buildNumber);
 
                 if (isSupported)
                 {
