@@ -120,7 +120,7 @@ public class DownloadRetryOperation : IDownloadRetryOperation
                 int currentRetryInterval = RetryIntervalsInMinutes[Math.Min(_retryCount, RetryIntervalsInMinutes.Count - 1)];
                 _retryCount++;
 
-                Logger.Info($"Software download failed.", nameof(DownloadWithExponentialBackoffRetryAsync));
+                Logger.Info("Software download failed.", nameof(DownloadWithExponentialBackoffRetryAsync));
                 Logger.Info($"Retrying in {currentRetryInterval} minute(s)... (Attempt {_retryCount}/{maxRetries})", nameof(DownloadWithExponentialBackoffRetryAsync));
 
                 await Task.Delay(TimeSpan.FromMinutes(currentRetryInterval), cancellationToken);
@@ -161,7 +161,7 @@ public class DownloadRetryOperation : IDownloadRetryOperation
         }
         catch (Exception ex)
         {
-            Logger.Error($"ErrCode:DLPRCS-103 Exception occurred", ex, nameof(DownloadAsync));
+            Logger.Error("ErrCode:DLPRCS-103 Exception occurred", ex, nameof(DownloadAsync));
         }
 
         return false;
