@@ -38,7 +38,7 @@ namespace Torritix.LANTERIX.Core.Prerequisite_Checkers
                 // Returns false when no interface is up apart from tunnels and loopback.
                 if (interfaces.Count <= 0)
                 {
-                    Logger.Warning($"No network interfaces found.", nameof(IsInternetAvailableAsync));
+                    Logger.Warning("No network interfaces found.", nameof(IsInternetAvailableAsync));
                     return false;
                 }
                 // Requires at least one interface that has both sent and received traffic; a link
