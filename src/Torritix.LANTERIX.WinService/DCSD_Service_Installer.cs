@@ -7,7 +7,6 @@ using Torritix.LANTERIX.Core.Application_Constants;
 namespace Torritix.LANTERIX.WinService
 {
     using System.ComponentModel;
-    using ServiceProcessInstaller = System.ServiceProcess.ServiceProcessInstaller;
 
     /// <summary>
     /// Lets installutil discover and run this installer from the assembly.
